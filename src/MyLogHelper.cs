@@ -1,4 +1,3 @@
-using ZalbeNo.Common.Extensions;
 using System;
 using System.Configuration;
 using System.IO;
