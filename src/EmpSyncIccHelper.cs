@@ -50,8 +50,8 @@ namespace ZalbeNo.Common
 
                 UpdLog(new TblSysEmpIccSyncLogMo() { ID = logid, POST_RETURN_MSG = content, POST_RETURN_CODE = rmo.code });
 
-                // Upd_State is '2' when the reply code is "200" and '3' for any other code. The
-                // placeholder's '1' remains only if this point is never reached.
+                // Upd_State is '2' when the reply code is "200"; any other code falls back to the
+                // update below. The placeholder's '1' remains only if this point is never reached.
                 string strstate = "3";
                 switch (rmo.code)
                 {
@@ -60,12 +60,10 @@ namespace ZalbeNo.Common
                         break;
                     default:
                          // Any reply code other than "200" makes an add fall back to an update of
-                         // the same person. That nested call writes its own log row and sets
-                         // Operat_Type to '1'. Afterwards the outer statement below overwrites
-                         // Upd_State back to '3' and Operat_Type back to '0', so the row reflects
-                         // only the failed add.
+                         // the same person. That nested call writes its own log row and stores its
+                         // own outcome with Operat_Type '1', which the row keeps: the add returns here.
                          EmpInfoUpd(eid);
-                        break;
+                        return;
                 }
                 // Operat_Type marks the operation: '0' is add, '1' is update and '2' is delete.
                 string strupate = " update tbl_sys_emp_icc_sync_state set Upd_State='" + strstate + "',Upd_Time=now(),Operat_Type='0',Info_Msg='" + EscapeSql(rmo.code) + "' where EMP_ID='" + EscapeSql(eid) + "' and INFO_TYPE='1' ";
@@ -252,10 +250,9 @@ namespace ZalbeNo.Common
                         break;
                     default:
                         // A non-"200" reply here triggers an image update, the same way a failed
-                        // person add does. The update below then overwrites the state that
-                        // EmpImgUpd stored, leaving Upd_State '3' and Operat_Type '0'.
+                        // person add does. The row keeps the state that EmpImgUpd stored.
                         EmpImgUpd(eid);
-                        break;
+                        return;
                 }
                 string strupate = " update tbl_sys_emp_icc_sync_state set Upd_State='" + strstate + "',Upd_Time=now(),Operat_Type='0',Info_Msg='" + EscapeSql(rmo.code) + "' where EMP_ID='" + EscapeSql(eid) + "' and INFO_TYPE='3' ";
                 MySqlHelper.Execute(strupate);

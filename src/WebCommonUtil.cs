@@ -271,6 +271,7 @@ namespace ZalbeNo.Common
                 // followed. Its body is read as the result, and the Location header is ignored.
                 HttpWebResponse editWebRespo = (HttpWebResponse)editWebRequ.GetResponse();
                 returnValue = new StreamReader(editWebRespo.GetResponseStream()).ReadToEnd();
+                editWebRespo.Close();
 
             }
             catch (Exception ex)
