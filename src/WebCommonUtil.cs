@@ -26,16 +26,15 @@ namespace ZalbeNo.Common
             {
                 HttpRequest request = context.Request;
                 var agent = request.ServerVariables["HTTP_USER_AGENT"];
-                // IndexOf returns 0 when the marker opens the string, and "> 0" treats that as not
-                // found. A User-Agent that starts with the marker is reported as not a phone. A
-                // missing header gives a null agent, which throws here and falls through to false.
-                if (agent.IndexOf("(Linux;Android") > 0)
+                // IndexOf returns 0 when the marker opens the string, so ">= 0" counts that as
+                // found. A missing header gives a null agent, which throws here and falls through
+                // to false.
+                if (agent.IndexOf("(Linux;Android") >= 0)
                 {
                     return true;
                 }
-                // The test is case-sensitive and needs the marker somewhere after the first
-                // character, the same as the Android check.
-                if (agent.IndexOf("WindowsWindowsWechat") > 0)
+                // The test is case-sensitive, the same as the Android check.
+                if (agent.IndexOf("WindowsWindowsWechat") >= 0)
                 {
                     return true;
                 }
