@@ -50,8 +50,8 @@ namespace ZalbeNo.Common
 
                 UpdLog(new TblSysEmpIccSyncLogMo() { ID = logid, POST_RETURN_MSG = content, POST_RETURN_CODE = rmo.code });
 
-                // Upd_State is '2' when the reply code is "200"; any other code falls back to the
-                // update below. The placeholder's '1' remains only if this point is never reached.
+                // Upd_State is '2' when the reply code is "200"; any other code falls back to
+                // EmpInfoUpd. The placeholder's '1' remains only if this point is never reached.
                 string strstate = "3";
                 switch (rmo.code)
                 {
