@@ -380,7 +380,7 @@ namespace ZalbeNo.Common
                     List<string> sqlList = new List<string>();
                     // RemoveEmptyEntries makes an empty device list produce no statements, so the
                     // transaction below runs with an empty list.
-                    string[] arr = mo.Devices.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
+                    string[] arr = (mo.Devices ?? "").Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
                     foreach (string dcode in arr)
                     {
                         // Each device gets its own state row, so the row is looked up by person,
@@ -439,7 +439,7 @@ namespace ZalbeNo.Common
                     // The local rows to mark are still taken from the devices currently tied to
                     // the person's organisation. A device that was granted earlier but is no
                     // longer linked to that organisation gets no row update.
-                    string[] arr = mo.Devices.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
+                    string[] arr = (mo.Devices ?? "").Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
                     foreach (string dcode in arr)
                     {
                         string sqlextend2 = " SELECT * from tbl_sys_emp_icc_sync_state WHERE EMP_ID='" + EscapeSql(eid) + "' and INFO_TYPE='2' and Device_Code='" + EscapeSql(dcode) + "' ";
@@ -473,8 +473,8 @@ namespace ZalbeNo.Common
 
         /// <summary>
         /// This never returns null. When the person is missing or the query fails, it returns an
-        /// object whose properties stay null. A null Devices would make the Split call in the door
-        /// methods throw.
+        /// object whose properties stay null. The door methods then split a null Devices as an
+        /// empty list and mark no device rows.
         /// </summary>
         private static EmpSyncIccMo GetEmpSyncIccByEid(string eid)
         {

@@ -2,6 +2,7 @@ using System;
 using System.Configuration;
 using System.IO;
 using System.Collections.Concurrent;
+using System.Runtime.CompilerServices;
 
 using System.Threading.Tasks;
 
@@ -67,7 +68,8 @@ namespace ZalbeNo.Common
                     }
                      
                     // Every accepted message calls this; only the first call starts the writer
-                    // task, later ones return because logTask is already set.
+                    // task, later ones return because logTask is already set. WriteExecute runs
+                    // for one thread at a time, so threads that log at once start one writer.
                     WriteExecute();
                 }
             }
@@ -86,6 +88,7 @@ namespace ZalbeNo.Common
         /// <summary>
         /// 执行储存
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private static void WriteExecute()
         {
             try
