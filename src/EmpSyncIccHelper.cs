@@ -66,8 +66,8 @@ namespace ZalbeNo.Common
                         return;
                 }
                 // Operat_Type marks the operation: '0' is add, '1' is update and '2' is delete.
-                string strupate = " update tbl_sys_emp_icc_sync_state set Upd_State='" + strstate + "',Upd_Time=now(),Operat_Type='0',Info_Msg='" + EscapeSql(rmo.code) + "' where EMP_ID='" + EscapeSql(eid) + "' and INFO_TYPE='1' ";
-                MySqlHelper.Execute(strupate);
+                string strupdate = " update tbl_sys_emp_icc_sync_state set Upd_State='" + strstate + "',Upd_Time=now(),Operat_Type='0',Info_Msg='" + EscapeSql(rmo.code) + "' where EMP_ID='" + EscapeSql(eid) + "' and INFO_TYPE='1' ";
+                MySqlHelper.Execute(strupdate);
             }
             catch (Exception ex)
             {
@@ -111,8 +111,8 @@ namespace ZalbeNo.Common
                         strstate = "2";
                         break;
                 }
-                string strupate = " update tbl_sys_emp_icc_sync_state set Upd_State='" + strstate + "',Upd_Time=now(),Operat_Type='1',Info_Msg='" + EscapeSql(rmo.code) + "' where EMP_ID='" + EscapeSql(eid) + "' and INFO_TYPE='1' ";
-                MySqlHelper.Execute(strupate);
+                string strupdate = " update tbl_sys_emp_icc_sync_state set Upd_State='" + strstate + "',Upd_Time=now(),Operat_Type='1',Info_Msg='" + EscapeSql(rmo.code) + "' where EMP_ID='" + EscapeSql(eid) + "' and INFO_TYPE='1' ";
+                MySqlHelper.Execute(strupdate);
             }
             catch (Exception ex)
             {
@@ -154,8 +154,8 @@ namespace ZalbeNo.Common
                         strstate = "2";
                         break;
                 }
-                string strupate = " update tbl_sys_emp_icc_sync_state set Upd_State='" + strstate + "',Upd_Time=now(),Operat_Type='2',Info_Msg='" + EscapeSql(rmo.code) + "' where EMP_ID='" + EscapeSql(eid) + "' and INFO_TYPE='1' ";
-                MySqlHelper.Execute(strupate);
+                string strupdate = " update tbl_sys_emp_icc_sync_state set Upd_State='" + strstate + "',Upd_Time=now(),Operat_Type='2',Info_Msg='" + EscapeSql(rmo.code) + "' where EMP_ID='" + EscapeSql(eid) + "' and INFO_TYPE='1' ";
+                MySqlHelper.Execute(strupdate);
             }
             catch (Exception ex)
             {
@@ -203,8 +203,8 @@ namespace ZalbeNo.Common
                 }
                 // Every row in the batch gets the same state, so a partial success reported by the
                 // platform cannot be seen here.
-                string strupate = " update tbl_sys_emp_icc_sync_state set Upd_State='" + strstate + "',Upd_Time=now(),Operat_Type='2',Info_Msg='" + EscapeSql(rmo.code) + "' where  EMP_ID in (" + empIds + ") and INFO_TYPE='1' ";
-                MySqlHelper.Execute(strupate);
+                string strupdate = " update tbl_sys_emp_icc_sync_state set Upd_State='" + strstate + "',Upd_Time=now(),Operat_Type='2',Info_Msg='" + EscapeSql(rmo.code) + "' where  EMP_ID in (" + empIds + ") and INFO_TYPE='1' ";
+                MySqlHelper.Execute(strupdate);
             }
             catch (Exception ex)
             {
@@ -254,8 +254,8 @@ namespace ZalbeNo.Common
                         EmpImgUpd(eid);
                         return;
                 }
-                string strupate = " update tbl_sys_emp_icc_sync_state set Upd_State='" + strstate + "',Upd_Time=now(),Operat_Type='0',Info_Msg='" + EscapeSql(rmo.code) + "' where EMP_ID='" + EscapeSql(eid) + "' and INFO_TYPE='3' ";
-                MySqlHelper.Execute(strupate);
+                string strupdate = " update tbl_sys_emp_icc_sync_state set Upd_State='" + strstate + "',Upd_Time=now(),Operat_Type='0',Info_Msg='" + EscapeSql(rmo.code) + "' where EMP_ID='" + EscapeSql(eid) + "' and INFO_TYPE='3' ";
+                MySqlHelper.Execute(strupdate);
             }
             catch (Exception ex)
             {
@@ -299,8 +299,8 @@ namespace ZalbeNo.Common
                         strstate = "2";
                         break;
                 }
-                string strupate = " update tbl_sys_emp_icc_sync_state set Upd_State='" + strstate + "',Upd_Time=now(),Operat_Type='1',Info_Msg='" + EscapeSql(rmo.code) + "' where EMP_ID='" + EscapeSql(eid) + "' and INFO_TYPE='3' ";
-                MySqlHelper.Execute(strupate);
+                string strupdate = " update tbl_sys_emp_icc_sync_state set Upd_State='" + strstate + "',Upd_Time=now(),Operat_Type='1',Info_Msg='" + EscapeSql(rmo.code) + "' where EMP_ID='" + EscapeSql(eid) + "' and INFO_TYPE='3' ";
+                MySqlHelper.Execute(strupdate);
             }
             catch (Exception ex)
             {
@@ -344,8 +344,8 @@ namespace ZalbeNo.Common
                         strstate = "2";
                         break;
                 }
-                string strupate = " update tbl_sys_emp_icc_sync_state set Upd_State='" + strstate + "',Upd_Time=now(),Operat_Type='2',Info_Msg='" + EscapeSql(rmo.code) + "' where EMP_ID='" + EscapeSql(eid) + "' and INFO_TYPE='3' ";
-                MySqlHelper.Execute(strupate);
+                string strupdate = " update tbl_sys_emp_icc_sync_state set Upd_State='" + strstate + "',Upd_Time=now(),Operat_Type='2',Info_Msg='" + EscapeSql(rmo.code) + "' where EMP_ID='" + EscapeSql(eid) + "' and INFO_TYPE='3' ";
+                MySqlHelper.Execute(strupdate);
             }
             catch (Exception ex)
             {
@@ -385,9 +385,9 @@ namespace ZalbeNo.Common
                     {
                         // Each device gets its own state row, so the row is looked up by person,
                         // type '2' and Device_Code together.
-                        string sqlextend2 = " SELECT * from tbl_sys_emp_icc_sync_state WHERE EMP_ID='" + EscapeSql(eid) + "' and INFO_TYPE='2' and Device_Code='" + EscapeSql(dcode) + "' ";
-                        DataTable Extend2Dt = MySqlHelper.QueryTable(sqlextend2);
-                        if (Extend2Dt.Rows.Count == 0)
+                        string sql = " SELECT * from tbl_sys_emp_icc_sync_state WHERE EMP_ID='" + EscapeSql(eid) + "' and INFO_TYPE='2' and Device_Code='" + EscapeSql(dcode) + "' ";
+                        DataTable dt = MySqlHelper.QueryTable(sql);
+                        if (dt.Rows.Count == 0)
                         {
                             string strinsert = " insert into tbl_sys_emp_icc_sync_state (ID,EMP_ID,Device_Code,Upd_State,INFO_TYPE,Operat_Type) VALUES "
                                + "('" + Guid.NewGuid().ToString("N") + "','" + EscapeSql(eid) + "','" + EscapeSql(dcode) + "','1','2','0') ";
@@ -395,8 +395,8 @@ namespace ZalbeNo.Common
                         }
                         else
                         {
-                            string strinsert = " update tbl_sys_emp_icc_sync_state set Upd_State='1',Upd_Time=now(),Operat_Type='0',Info_Msg='' where EMP_ID='" + EscapeSql(eid) + "' and INFO_TYPE='2'and Device_Code='" + EscapeSql(dcode) + "'  ";
-                            sqlList.Add(strinsert);
+                            string strupdate = " update tbl_sys_emp_icc_sync_state set Upd_State='1',Upd_Time=now(),Operat_Type='0',Info_Msg='' where EMP_ID='" + EscapeSql(eid) + "' and INFO_TYPE='2'and Device_Code='" + EscapeSql(dcode) + "'  ";
+                            sqlList.Add(strupdate);
                         }
                     }
                     // The sync-state rows are written only after the HTTP call, and every row is
@@ -442,9 +442,9 @@ namespace ZalbeNo.Common
                     string[] arr = (mo.Devices ?? "").Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
                     foreach (string dcode in arr)
                     {
-                        string sqlextend2 = " SELECT * from tbl_sys_emp_icc_sync_state WHERE EMP_ID='" + EscapeSql(eid) + "' and INFO_TYPE='2' and Device_Code='" + EscapeSql(dcode) + "' ";
-                        DataTable Extend2Dt = MySqlHelper.QueryTable(sqlextend2);
-                        if (Extend2Dt.Rows.Count == 0)
+                        string sql = " SELECT * from tbl_sys_emp_icc_sync_state WHERE EMP_ID='" + EscapeSql(eid) + "' and INFO_TYPE='2' and Device_Code='" + EscapeSql(dcode) + "' ";
+                        DataTable dt = MySqlHelper.QueryTable(sql);
+                        if (dt.Rows.Count == 0)
                         {
                             string strinsert = " insert into tbl_sys_emp_icc_sync_state (ID,EMP_ID,Device_Code,Upd_State,INFO_TYPE,Operat_Type) VALUES "
                                + "('" + Guid.NewGuid().ToString("N") + "','" + EscapeSql(eid) + "','" + EscapeSql(dcode) + "','1','2','2') ";
@@ -452,8 +452,8 @@ namespace ZalbeNo.Common
                         }
                         else
                         {
-                            string strinsert = " update tbl_sys_emp_icc_sync_state set Upd_State='1',Upd_Time=now(),Operat_Type='2',Info_Msg='' where EMP_ID='" + EscapeSql(eid) + "' and INFO_TYPE='2'and Device_Code='" + EscapeSql(dcode) + "'  ";
-                            sqlList.Add(strinsert);
+                            string strupdate = " update tbl_sys_emp_icc_sync_state set Upd_State='1',Upd_Time=now(),Operat_Type='2',Info_Msg='' where EMP_ID='" + EscapeSql(eid) + "' and INFO_TYPE='2'and Device_Code='" + EscapeSql(dcode) + "'  ";
+                            sqlList.Add(strupdate);
                         }
                     }
                     MySqlHelper.ExecuteSqlTran(sqlList);
@@ -571,8 +571,8 @@ namespace ZalbeNo.Common
                 {
                     // The reply text is stored in full after escaping, so its size is limited only
                     // by the POST_RETURN_MSG column.
-                    string strinsert = " update tbl_sys_emp_icc_sync_log set POST_RETURN_CODE = '" + EscapeSql(mo.POST_RETURN_CODE) + "',POST_RETURN_MSG='" + EscapeSql(mo.POST_RETURN_MSG) + "',POST_RETURN_TIME=now() where id='" + EscapeSql(mo.ID) + "' ";
-                    MySqlHelper.Execute(strinsert);
+                    string strupdate = " update tbl_sys_emp_icc_sync_log set POST_RETURN_CODE = '" + EscapeSql(mo.POST_RETURN_CODE) + "',POST_RETURN_MSG='" + EscapeSql(mo.POST_RETURN_MSG) + "',POST_RETURN_TIME=now() where id='" + EscapeSql(mo.ID) + "' ";
+                    MySqlHelper.Execute(strupdate);
                 }
 
             }
