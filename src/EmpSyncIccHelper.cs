@@ -590,11 +590,10 @@ namespace ZalbeNo.Common
         /// <returns></returns>
         static string GetListConvertStr(List<string> list)
         {
-            string resultstr = "";
             // Each ID is escaped and quoted, so ["a","b"] becomes 'a','b'. An empty list gives the
             // string "''", which is not blank, so the check below never fires. IN ('') then
             // matches no rows.
-            resultstr = "'" + string.Join("','", list.Select(s => EscapeSql(s))) + "'";
+            string resultstr = "'" + string.Join("','", list.Select(s => EscapeSql(s))) + "'";
 
             if (string.IsNullOrWhiteSpace(resultstr))
             {
