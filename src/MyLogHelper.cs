@@ -98,7 +98,7 @@ namespace ZalbeNo.Common
                     // StartNew with an async lambda returns as soon as the first await is hit, so
                     // logTask completes early and is never null again; the loop keeps running on
                     // its own and is never restarted by this method.
-                    MyLogHelper.logTask = Task.Factory.StartNew(async () =>
+                    logTask = Task.Factory.StartNew(async () =>
                     {
                         // Each pass takes at most one message from each queue, in the order info,
                         // error, debug, so no type can starve the others.
@@ -124,7 +124,6 @@ namespace ZalbeNo.Common
                                 {
                                     WriteFire(infoObj);
                                 }
-                                infoObj = null;
                             }
                             catch (Exception ex)
                             {
@@ -137,7 +136,6 @@ namespace ZalbeNo.Common
                                 {
                                     WriteFire(infoObj);
                                 }
-                                infoObj = null;
                             }
                             catch (Exception ex)
                             {
@@ -152,7 +150,6 @@ namespace ZalbeNo.Common
                                 {
                                     WriteFire(infoObj);
                                 }
-                                infoObj = null;
                             }
                             catch (Exception ex)
                             {
@@ -200,8 +197,8 @@ namespace ZalbeNo.Common
                     {
                         // DateTime.Now is read again here, so the line's time can differ slightly
                         // from the hour used in the file name.
-                        string contect = DateTime.Now.ToString() + "\t" + infoObj.message;
-                        sw.WriteLine(contect);
+                        string content = DateTime.Now.ToString() + "\t" + infoObj.message;
+                        sw.WriteLine(content);
                     }
                 }
 
