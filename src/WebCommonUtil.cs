@@ -260,17 +260,17 @@ namespace ZalbeNo.Common
             try
             {
                 // This POST has no body, and ContentLength is never set.
-                HttpWebRequest editWebRequ = (HttpWebRequest)WebRequest.Create(contentUrl);
-                editWebRequ.Method = "POST";
+                HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(contentUrl);
+                webRequest.Method = "POST";
                 //不自动处理重定向
-                editWebRequ.AllowAutoRedirect = false;
+                webRequest.AllowAutoRedirect = false;
                 //ContentType
-                editWebRequ.ContentType = "application/x-www-form-urlencoded";
+                webRequest.ContentType = "application/x-www-form-urlencoded";
                 // With AllowAutoRedirect off, a 3xx reply arrives here as a response and is not
                 // followed. Its body is read as the result, and the Location header is ignored.
-                HttpWebResponse editWebRespo = (HttpWebResponse)editWebRequ.GetResponse();
-                returnValue = new StreamReader(editWebRespo.GetResponseStream()).ReadToEnd();
-                editWebRespo.Close();
+                HttpWebResponse response = (HttpWebResponse)webRequest.GetResponse();
+                returnValue = new StreamReader(response.GetResponseStream()).ReadToEnd();
+                response.Close();
 
             }
             catch (Exception ex)
